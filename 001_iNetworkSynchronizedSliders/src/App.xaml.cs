@@ -1,0 +1,9 @@
+namespace iNetwork_Synchronized_Sliders {
+  using System.Windows;
+
+  /// <summary>
+  /// Interaction logic for App.xaml
+  /// </summary>
+  public partial class App : Application {
+  }
+}
