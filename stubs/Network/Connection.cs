@@ -23,6 +23,7 @@ namespace GroupLab.iNetwork.Tcp {
     }
 
     internal Connection(TcpClient client) {
+      _remote = client.Client.RemoteEndPoint.ToString();
       this.Open(client);
     }
 
@@ -91,7 +92,6 @@ namespace GroupLab.iNetwork.Tcp {
 
     private void Open(TcpClient client) {
       _client = client;
-      _remote = client.Client.RemoteEndPoint.ToString();
       _stream = client.GetStream();
     }
   }
