@@ -26,10 +26,10 @@ namespace iNetwork_WPF_Client1
             // never null when SendMessage runs.
             InitializeConnection();
             sendButton.Click += new RoutedEventHandler(sendButton_Click);
-            currentMessage.KeyUp += new System.Windows.Input.KeyEventHandler(chatMessage_KeyUp);
+            currentMessage.KeyUp += new System.Windows.Input.KeyEventHandler(currentMessage_KeyUp);
         }
 
-        private void chatMessage_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        private void currentMessage_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Only Return sends; other keys leave the text being typed untouched.
             if (e.Key == System.Windows.Input.Key.Return) {
