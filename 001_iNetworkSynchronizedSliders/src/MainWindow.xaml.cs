@@ -61,12 +61,7 @@ namespace iNetwork_Synchronized_Sliders {
           this.messages.Text += msg.Name + "\n";
           switch (msg.Name) {
             case "ClientSlider": // message from the phone/tablet slider
-              double value = msg.GetDoubleField("Value");
-              // Already on the UI thread here, so this nested Invoke runs the assignment right
-              // away.
-              this.Dispatcher.Invoke(new Action(() => {
-                this.clientSlider.Value = value;
-              }));
+              this.clientSlider.Value = msg.GetDoubleField("Value");
               break;
             default:
               break;
